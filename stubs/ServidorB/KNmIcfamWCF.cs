@@ -17,6 +17,7 @@ namespace ServidorB
         private string g_usuario;
         private string g_empresa;
 
+        // Publica el servicio solo en este equipo (127.0.0.1, que los clientes alcanzan como localhost)
         public static ServiceHost Abrir(int pPuerto)
         {
             ServiceHost host = new ServiceHost(typeof(KNmIcfamWCF));
