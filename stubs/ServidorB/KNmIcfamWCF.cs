@@ -21,7 +21,7 @@ namespace ServidorB
         public static ServiceHost Abrir(int pPuerto)
         {
             ServiceHost host = new ServiceHost(typeof(KNmIcfamWCF));
-            host.AddServiceEndpoint(typeof(IKNmIcfamWCF), new NetTcpBinding(SecurityMode.None),
+            host.AddServiceEndpoint(typeof(IKNmIcfamWCF), new NetTcpBinding(SecurityMode.Transport),
                 "net.tcp://127.0.0.1:" + pPuerto + "/KNmIcfamWCF");
             host.Open();
             return host;
