@@ -8,7 +8,7 @@ namespace KNmIcfamBD   {
     [Guid("88EFA941-7AD6-42F8-B899-7E3AB96B5BD4")]
     public interface IKNmIcfam
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pServidor, string pServicio);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,7 +36,7 @@ namespace KNmIcfamBD   {
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_Servidor, g_Servicio);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
@@ -258,8 +258,8 @@ namespace KNmIcfamBD   {
         private object g_data_out;
         private String g_Txterror;
 
-        private String g_valueA;
-        private String g_valueB;
+        private String g_Servidor;
+        private String g_Servicio;
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)
         {
@@ -508,12 +508,12 @@ namespace KNmIcfamBD   {
             }
         }
 
-        public void Set_Appserver(String valueA, String valueB)
+        public void Set_Appserver(String pServidor, String pServicio)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_Servidor = pServidor;
+            g_Servicio = pServicio;
 
-            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcfamWCF>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<ServiceReference.IKNmIcfamWCF>(pServidor, pServicio).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
