@@ -54,7 +54,7 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (CommunicationException exCommunic)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -102,23 +102,23 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (CommunicationException commmExc)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                 Params = "";
                 return result;
             }
-            catch (TimeoutException timeExc)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref ArrParams, ref OwnerData);
                 Params = "";
                 return result;
             }
-            catch (Exception commException)
+            catch (Exception exc)
             {
-                throw new COMException(commException.GetType().FullName + commException.Message);
+                throw new COMException(exc.GetType().FullName + exc.Message);
             }          
         }
 
@@ -140,7 +140,7 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(faultEx.Message);
             }
-            catch (CommunicationException communExec)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, ArrParams);
@@ -165,7 +165,7 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(exFault.Message);
             }
-            catch (CommunicationException comnExc)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -190,7 +190,7 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(faultExc.Message);
             }
-            catch (CommunicationException exComn)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -215,7 +215,7 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(exFault.Message);
             }
-            catch (CommunicationException exCom)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -240,9 +240,9 @@ namespace KNmIcfamBD   {
             {
                 throw new COMException(exFault.Message);
             }
-            catch (CommunicationException exFault)
+            catch (CommunicationException exc)
             {
-                throw new COMException(exFault.Message);
+                throw new COMException(exc.Message);
             }
             catch (TimeoutException Exc)
             {
@@ -484,7 +484,7 @@ namespace KNmIcfamBD   {
                 throw new COMException(exFault.Message);
             }
 
-            catch (CommunicationException comunicationErr)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object[] a_GDataIn = (object[])pDataIN;
@@ -493,7 +493,7 @@ namespace KNmIcfamBD   {
                 pDataOUT = a_GDataOut;
                 return valor;
             }
-            catch (TimeoutException timeInacErr)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 object[] a_GDataIn = (object[])pDataIN;
