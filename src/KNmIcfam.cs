@@ -421,8 +421,7 @@ namespace KNmIcfamBD   {
             {
                 object[] a_data_in = (object[])pDataIN;
 
-                int valor = com.GenerarRMT(a_data_in);
-                return valor;
+                return com.GenerarRMT(a_data_in);
             }
             catch (FaultException exc)
             {
